@@ -78,7 +78,7 @@ public class Fine
             {
                 // For example, "Total progress: 42% done" leaves " 42", which parses as 42. If
                 // parsing fails, the bar is set to 0.
-                var success = int.TryParse(outLine.Data.Split(new[] { progressHeader }, StringSplitOptions.None)[1]
+                int.TryParse(outLine.Data.Split(new[] { progressHeader }, StringSplitOptions.None)[1]
                     .Split('%')[0], out var percentInt);
 
                 Application.Current.Dispatcher.Invoke(() => { progressListener(percentInt); });
